@@ -1,0 +1,192 @@
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Navigation;
+using Microsoft.SharePoint.WebControls;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.UI.WebControls;
+
+namespace TemplateLibraryConnector
+{
+    public class TemplateLibraryConnectorUtility
+    {
+        internal static string GetSiteUrlFromLibrary(string fullUrl, string library)
+        {
+            var index = fullUrl.IndexOf("?");
+            fullUrl = index >= 0 ? fullUrl.Substring(0, index) : fullUrl;
+            var urlencodedUrl = HttpUtility.UrlDecode(fullUrl);
+
+            if (urlencodedUrl == null) { return null; }
+            // example urlencodedUrl: http://serverName:portNumber/00/WebPublishingTest/DraftsOrigin  / Forms/AllItems.aspx
+            //                     library =                            WebPublishingTest/DraftsOrigin
+            //          resulting siteUrl = http://serverName:portNumber/00/
+
+            var siteUrl = urlencodedUrl.Replace("/Forms/AllItems.aspx", "");
+            siteUrl = siteUrl.Replace(library, "");
+
+            if (!siteUrl.EndsWith("/")) { siteUrl += '/'; }
+            return siteUrl;
+        }
+
+        internal static string GetSiteUrlFromListEdit(string fullUrl)
+        {
+            var index = fullUrl.IndexOf("?");
+            fullUrl = index >= 0 ? fullUrl.Substring(0, index) : fullUrl;
+            var urlencodedUrl = HttpUtility.UrlDecode(fullUrl);
+
+            if (urlencodedUrl == null) { return null; }
+            // example urlencodedUrl: http://serverName:portNumber/00/WebPublishingTest/DraftsOrigin  / Forms/listedit.aspx
+            //          resulting siteUrl = http://serverName:portNumber/00/
+
+            var siteUrl = urlencodedUrl.Replace("_layouts/listedit.aspx", "");
+            if (!siteUrl.EndsWith("/")) { siteUrl += '/'; }
+            return siteUrl;
+        }
+
+        internal static SPDocumentLibrary GetDocumentLibrary(string fullUrl)
+        {
+            var index = fullUrl.IndexOf("?");
+            fullUrl = index >= 0 ? fullUrl.Substring(0, index) : fullUrl;
+            var urlencodedUrl = HttpUtility.UrlDecode(fullUrl);
+
+            if (urlencodedUrl == null) { return null; }
+            var relativeUrl = urlencodedUrl.Replace("/Forms/AllItems.aspx", "");
+            string webRelativeUrl;
+            SPSite mySite;
+            SPDocumentLibrary library;
+            if (relativeUrl.EndsWith("/"))
+            {
+                relativeUrl = relativeUrl.TrimEnd('/');
+            }
+            var libName = relativeUrl.Substring(relativeUrl.LastIndexOf("/") + 1);
+
+            mySite = new SPSite(urlencodedUrl);
+            try
+            {
+                var webGuid = Guid.Empty;
+                webRelativeUrl = relativeUrl.Substring(mySite.Url.TrimEnd('/').Length + 1);
+                var pos = webRelativeUrl.IndexOf(libName);
+                webGuid = pos == 0 ? mySite.RootWeb.ID : FindWebGuidForSubWeb(mySite, webRelativeUrl, pos, webGuid);
+                if (webGuid != Guid.Empty)
+                {
+                    var web = mySite.OpenWeb(webGuid);
+                    try
+                    {
+                        var list = web.GetList(relativeUrl);
+                        return list as SPDocumentLibrary;
+                    }
+                    finally { if (web != null) web.Dispose(); }
+                }
+            }
+            finally { if (mySite != null) { mySite.Dispose(); } }
+            return null;
+        }
+
+        private static Guid FindWebGuidForSubWeb(SPSite site, string relativeUrl, int libPos, Guid webGuid)
+        {
+            var searchUrl = site.RootWeb.ServerRelativeUrl + "/" + relativeUrl.Substring(0, libPos - 1);
+            var allWebs = site.AllWebs;
+            foreach (SPWebInfo info in allWebs.WebsInfo)
+            {
+                if (searchUrl == info.ServerRelativeUrl)
+                {
+                    webGuid = info.Id;
+                    break;
+                }
+            }
+            return webGuid;
+        }
+
+        internal static SPDocumentLibrary GetTemplateDocumentLibrary(string webId, string templateListId, string templateHubUrl)
+        {
+            if (string.IsNullOrEmpty(webId) || string.IsNullOrEmpty(templateListId)) { return null; }
+            SPWeb web = null;
+            try
+            {
+                web = OpenWebById(webId, templateHubUrl);
+                if (web == null) { return null; }
+
+                var siteId = new Guid(templateListId);
+                web.Lists.ListsForCurrentUser = true;
+                var listsCurrentUser = web.Lists.Cast<SPList>().ToList();
+                var listCount = listsCurrentUser.Where(t => t.ID == siteId).Count();
+                if (listCount == 0) { return null; }
+                return (SPDocumentLibrary)web.Lists.GetList(siteId, false);
+            }
+            catch (Exception)
+            {
+            }
+            finally { if (web != null) web.Dispose(); }
+            return null;
+        }
+
+        internal static SPWeb OpenWebById(string webId, string templateHubUrl)
+        {
+            using (var site = new SPSite(templateHubUrl))
+            {
+                var spWeb = site.OpenWeb(new Guid(webId));
+                return spWeb;
+            }
+        }
+
+        internal static IEnumerable<SPFolder> GetTemplateLibraryRootFolders(TemplateLibraryConnectorSettings settings, string defaultHubAddress)
+        {
+            var webIds = settings.WebIds.Split(',');
+            var listIds = settings.TemplateListIds.Split(',');
+
+            var libraries = new SPDocumentLibrary[webIds.Length];
+            var rootfolders = new SPFolder[webIds.Length];
+            for (var i = 0; i < webIds.Length; i++)
+            {
+                libraries[i] = GetTemplateDocumentLibrary(webIds[i], listIds[i], settings.GetTemplateHubAddress(defaultHubAddress));
+                if (libraries[i] != null && libraries[i].RootFolder != null)
+                {
+                    rootfolders[i] = libraries[i].RootFolder;
+                }
+            }
+            return rootfolders.Where(t => t != null).ToList();
+        }
+
+        internal static IEnumerable<string> GetSelectedTemplateLibraries(TemplateLibraryConnectorSettings settings)
+        {
+            var nodes = new string[0];
+            if (settings.WebIds != null && settings.TemplateListIds != null)
+            {
+                var listIds = settings.TemplateListIds.Split(',');
+                var webIds = settings.WebIds.Split(',');
+                nodes = new string[webIds.Length];
+                for (var i = 0; i < webIds.Length; i++)
+                {
+                    nodes[i] = string.Format("{0}|{1}", webIds[i], listIds[i]);
+                }
+            }
+            return nodes;
+        }
+
+        internal static void AddRelevantDocumentLibraries(SPWeb web, TreeNode webNode, IEnumerable<string> nodes)
+        {
+            foreach (SPList list in web.Lists)
+            {
+                if (IsRelevant(list))
+                {
+                    var listNode = new TreeNode(list.Title, string.Format("{0}|{1}", web.ID, list.ID), "/_layouts/images/list.gif")
+                    {
+                        SelectAction = TreeNodeSelectAction.None
+                    };
+                    foreach (var node in nodes.Where(node => listNode.Value == node))
+                        listNode.Checked = true;
+                    webNode.ChildNodes.Add(listNode);
+                }
+            }
+        }
+
+        internal static bool IsRelevant(SPList list)
+        {
+            var isCorrectType = list is SPDocumentLibrary;
+            var isRelevantTitle = list.Title != "Style Library" && list.Title != "Form Templates" && list.Title != "Customized Reports";
+            var isVisible = !list.Hidden;
+            return isCorrectType && isRelevantTitle && isVisible;
+        }
+    }
+}

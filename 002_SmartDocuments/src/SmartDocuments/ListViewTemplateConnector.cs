@@ -1,0 +1,124 @@
+using Lorrarex.SharePoint.Lib.Extensions;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.WebControls;
+using Microsoft.SharePoint.WebPartPages;
+using System;
+using System.Collections.Generic;
+using System.Web.UI.WebControls;
+
+namespace Lorrarex.SharePoint.SmartDocuments
+{
+    internal sealed class ListViewTemplateConnector
+    {
+        private readonly string _destinationFolderUrl;
+        private readonly SPList _list;
+        private readonly ListViewWebPart _listView;
+        private TemplateLibraryConnectorSettings _settings;
+        private int _uniqueCounter;
+
+        public ListViewTemplateConnector(ListViewWebPart listView)
+        {
+            _listView = listView;
+            _list = listView.GetList();
+            _destinationFolderUrl = listView.GetRootFolder(false);
+        }
+
+        private void AddFolderContentsToMenu(SubMenuTemplate menu, SPFolder folder, string targetFolderUrl)
+        {
+            foreach (SPFolder subFolder in folder.SubFolders)
+            {
+                if (subFolder.Item == null)
+                    continue;
+
+                var subMenu = menu.AddSubMenu(GetMenuItemUniqueId(), subFolder.Item.Name, "/_layouts/images/FLDRNEW.GIF", "");
+                AddFolderContentsToMenu(subMenu, subFolder, targetFolderUrl);
+            }
+
+            foreach (SPFile file in folder.Files)
+            {
+                SPListItem item = file.Item;
+                if (item == null)
+                    continue;
+
+                var colName = item.GetValueOrDefault("Title", item.File.Name);
+
+                var icon = !(item.File.IconUrl.StartsWith("ic"))
+                                   ? item.File.IconUrl
+                                   : "lg_" + item.File.IconUrl;
+
+                var description = item.GetValueOrDefault(_settings.DescriptionFieldName, "");
+                const string clientIconName = "";
+                var callBack =
+                        "javascript:createNewDocumentWithProgID('" + item.ParentList.ParentWeb.Url + "/" + item.File.Url + "', '" + targetFolderUrl + "', 'SharePoint.OpenDocuments', false)";
+                menu.AddMenuItem(GetMenuItemUniqueId(), colName, icon, description, clientIconName, callBack);
+            }
+        }
+
+        private string GetMenuItemUniqueId()
+        {
+            return "GSDMid" + (_uniqueCounter = _uniqueCounter + 1);
+        }
+
+        private SPDocumentLibrary GetTemplateDocumentLibrary()
+        {
+            if (!string.IsNullOrEmpty(_settings.WebId) && !string.IsNullOrEmpty(_settings.TemplateListId))
+            {
+                SPWeb sourceWeb = null;
+                try
+                {
+                    sourceWeb = OpenContextSiteWebById(_settings.WebId);
+                    if (sourceWeb == null)
+                        return null;
+                    return sourceWeb.Lists.GetList(new Guid(_settings.TemplateListId), false) as SPDocumentLibrary;
+                }
+                catch
+                {
+                }
+                finally
+                {
+                    if (sourceWeb != null)
+                    {
+                        sourceWeb.Dispose();
+                    }
+                }
+            }
+            return null;
+        }
+
+        private static SPWeb OpenContextSiteWebById(string webId)
+        {
+            SPSite site = SPContext.Current.Site;
+            SPWeb web = null;
+            web = site.OpenWeb(new Guid(webId));
+            return web;
+        }
+
+        public void SetupTemplateLibraryConnections()
+        {
+            if (_list == null)
+                return;
+
+            TemplateLibraryConnectorSettings settings = TemplateLibraryConnectorSettings.LoadFromList(_list);
+            if (settings == null || !settings.Enabled)
+                return;
+
+            _settings = settings;
+
+            var newMenu = _listView.GetNewMenu();
+            if (newMenu == null)
+                return;
+
+            SPDocumentLibrary templateLibrary = GetTemplateDocumentLibrary();
+            if (templateLibrary == null)
+                return;
+
+            UnfoldTemplateStructure(templateLibrary, newMenu, _destinationFolderUrl);
+        }
+
+        private void UnfoldTemplateStructure(SPDocumentLibrary templateLibrary, NewMenu newMenu, string targetFolderUrl)
+        {
+            SubMenuTemplate menu = newMenu.AddSubMenu(GetMenuItemUniqueId(), "Templates", "/_layouts/images/FLDRNEW.GIF", "Create new document from a template");
+            AddFolderContentsToMenu(menu, templateLibrary.RootFolder, targetFolderUrl);
+        }
+    }
+}
