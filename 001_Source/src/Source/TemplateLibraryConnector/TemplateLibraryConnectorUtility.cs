@@ -1,5 +1,4 @@
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Navigation;
 using Microsoft.SharePoint.WebControls;
 using System;
 using System.Collections.Generic;
@@ -85,11 +84,11 @@ namespace TemplateLibraryConnector
 
         private static Guid FindWebGuidForSubWeb(SPSite site, string relativeUrl, int libPos, Guid webGuid)
         {
-            var searchUrl = site.RootWeb.ServerRelativeUrl + "/" + relativeUrl.Substring(0, libPos - 1);
+            var searchUrl = site.RootWeb.ServerRelativeUrl.TrimEnd('/') + "/" + relativeUrl.Substring(0, libPos - 1);
             var allWebs = site.AllWebs;
             foreach (SPWebInfo info in allWebs.WebsInfo)
             {
-                if (searchUrl == info.ServerRelativeUrl)
+                if (string.Equals(searchUrl, info.ServerRelativeUrl, StringComparison.OrdinalIgnoreCase))
                 {
                     webGuid = info.Id;
                     break;
