@@ -8,6 +8,7 @@ using Lorrarex.Lib.Extensions;
 using Lorrarex.Lib.Web.UI.Extensions;
 using Lorrarex.SharePoint.Lib.Extensions;
 using Lorrarex.SharePoint.SmartDocuments;
+using Lorrarex.SharePoint.SmartDocuments.Code;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
@@ -56,6 +57,21 @@ namespace Tests
             Assert.Empty(menu.EnumMenuItems());
             Assert.Equal(new[] { "Zero", "One" }, templates.EnumMenuItems().Select(m => m.Text));
             Assert.Equal(new[] { "Folder" }, templates.EnumSubMenus().Select(m => m.Text));
+        }
+
+        [Fact]
+        public void SplitMenuFixIsRegisteredForEachNewMenuOfThePageAndSkipsPartsWithoutOne()
+        {
+            var page = new Page();
+            var parts = new[] { new ListViewWebPart { ID = "noMenu" }, new ListViewWebPart { ID = "first" }, new ListViewWebPart { ID = "second" } };
+            foreach (var part in parts)
+                page.Controls.Add(part);
+            ((Control)parts[1]).Controls.Add(new NewMenu());
+            ((Control)parts[2]).Controls.Add(new NewMenu());
+
+            foreach (var part in parts)
+                ListViewBugFixes.FixSplitMenuJavaScriptBug(part);
+            Assert.All(parts.Skip(1), part => Assert.True(page.ClientScript.IsStartupScriptRegistered(typeof(ListViewBugFixes), "ListViewBugFixes" + part.FindChildByType<NewMenu>().MenuControl.ClientID)));
         }
 
         [Fact]

@@ -76,8 +76,9 @@ namespace Tests
             var view = _web.Open(SharedDocuments + "?RootFolder=%2FShared%20Documents%2FDrafts");
 
             var entries = Regex.Matches(view.Html, "/>([^<]*)(?:</a>)? <small>").Cast<Match>().Select(m => m.Groups[1].Value);
-            Assert.Equal(new[] { "Templates", "Letters", "Letter", "Invitation", "Memo" }, entries);
+            Assert.Equal(new[] { "Templates", "Letters", "Letter", "Invitation", "Director&#39;s Letter", "Memo" }, entries);
             Assert.Contains("onclick=\"javascript:createNewDocumentWithProgID(&#39;" + _web.Url + "/Document Templates/Letters/Letter.dotx&#39;, &#39;" + _web.Url + "/Shared Documents/Drafts&#39;, &#39;SharePoint.OpenDocuments&#39;, false)\"><img src=\"/_layouts/images/lg_icdotx.gif\" alt=\"\" />Letter</a> <small>A formal letter</small>", view.Html);
+            Assert.Contains("createNewDocumentWithProgID(&#39;" + _web.Url + "/Document Templates/Letters/Director\\u0027s Letter.dotx&#39;", view.Html);
             Assert.Contains("_t').onmouseover = function(e)", view.Html);
         }
 

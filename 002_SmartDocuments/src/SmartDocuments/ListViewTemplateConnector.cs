@@ -4,6 +4,7 @@ using Microsoft.SharePoint.WebControls;
 using Microsoft.SharePoint.WebPartPages;
 using System;
 using System.Collections.Generic;
+using System.Web;
 using System.Web.UI.WebControls;
 
 namespace Lorrarex.SharePoint.SmartDocuments
@@ -49,7 +50,7 @@ namespace Lorrarex.SharePoint.SmartDocuments
                 var description = item.GetValueOrDefault(_settings.DescriptionFieldName, "");
                 const string clientIconName = "";
                 var callBack =
-                        "javascript:createNewDocumentWithProgID('" + item.ParentList.ParentWeb.Url + "/" + item.File.Url + "', '" + targetFolderUrl + "', 'SharePoint.OpenDocuments', false)";
+                        "javascript:createNewDocumentWithProgID('" + HttpUtility.JavaScriptStringEncode(item.ParentList.ParentWeb.Url + "/" + item.File.Url) + "', '" + HttpUtility.JavaScriptStringEncode(targetFolderUrl) + "', 'SharePoint.OpenDocuments', false)";
                 menu.AddMenuItem(GetMenuItemUniqueId(), colName, icon, description, clientIconName, callBack);
             }
         }
@@ -64,19 +65,22 @@ namespace Lorrarex.SharePoint.SmartDocuments
             if (!string.IsNullOrEmpty(_settings.WebId) && !string.IsNullOrEmpty(_settings.TemplateListId))
             {
                 SPWeb sourceWeb = null;
+                SPDocumentLibrary library = null;
                 try
                 {
                     sourceWeb = OpenContextSiteWebById(_settings.WebId);
                     if (sourceWeb == null)
                         return null;
-                    return sourceWeb.Lists.GetList(new Guid(_settings.TemplateListId), false) as SPDocumentLibrary;
+                    library = sourceWeb.Lists.GetList(new Guid(_settings.TemplateListId), false) as SPDocumentLibrary;
+                    return library;
                 }
                 catch
                 {
                 }
                 finally
                 {
-                    if (sourceWeb != null)
+                    // the returned library's web stays open until SetupTemplateLibraryConnections is done with it
+                    if (sourceWeb != null && library == null)
                     {
                         sourceWeb.Dispose();
                     }
@@ -113,6 +117,7 @@ namespace Lorrarex.SharePoint.SmartDocuments
                 return;
 
             UnfoldTemplateStructure(templateLibrary, newMenu, _destinationFolderUrl);
+            templateLibrary.ParentWeb.Dispose();
         }
 
         private void UnfoldTemplateStructure(SPDocumentLibrary templateLibrary, NewMenu newMenu, string targetFolderUrl)

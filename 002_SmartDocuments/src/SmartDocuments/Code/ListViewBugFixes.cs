@@ -17,11 +17,14 @@ namespace Lorrarex.SharePoint.SmartDocuments.Code
 			var listWp = wp as ListViewWebPart;
 			
 			var outterMenu = listWp.FindChildByType<NewMenu>();
+			if(outterMenu == null)
+				return;
+
 			var actualMenu = outterMenu.MenuControl;
 
 			if(actualMenu.MenuFormat == MenuFormat.ArrowSplitButton)
 				wp.Page.ClientScript.RegisterStartupScript(typeof(ListViewBugFixes),
-																								 "ListViewBugFixes",
+																								 "ListViewBugFixes" + actualMenu.ClientID,
 																								 "document.getElementById('"+actualMenu.ClientID+"_t').onmouseover = function(e) { try { if(g_menuHtc_lastMenu && g_menuHtc_lastMenu._arrSelected && g_menuHtc_lastMenu._arrSelected[0] != null) return false; } catch(ex) {}; MMU_PopMenuIfShowing(this.rows[0].cells[1]); MMU_EcbTableMouseOverOut(this, true); };",
 																								 true);
 		}
