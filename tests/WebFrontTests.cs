@@ -41,9 +41,13 @@ namespace Tests
         {
             Func<WebFront.Page> openSelector = () => _web.Open("/projects/_layouts/TemplateLibraryConnector/Selector.aspx", _web.Url + ProjectDocuments);
             Assert.Empty(openSelector().Nodes);
+            var noLibraries = new[] { "Template Hub", "No template libraries to list. Either none have been selected for this library, or you do not have access to those selected." };
+
+            SaveSmartDocumentsSettings(ProjectDocuments, "Document Templates");
+            Assert.Equal(noLibraries, openSelector().Nodes);
 
             _web.Submit(_web.OpenSettings(ProjectDocuments, Part001), "EnableTLC=RadEnableTLCYes", "TextSourceDescField=Description", "BtnSave=Save");
-            Assert.Equal(new[] { "Template Hub", "No template libraries to list. Either none have been selected for this library, or you do not have access to those selected." }, openSelector().Nodes);
+            Assert.Equal(noLibraries, openSelector().Nodes);
 
             _web.Submit(_web.OpenSettings(ProjectDocuments, Part001), "EnableTLC=RadEnableTLCYes", "TextSourceDescField=Description", "TreeSourceDocLib_cs_0_0=on", "TreeSourceDocLib_cs_0_1=on", "BtnSave=Save");
             var selector = openSelector();

@@ -130,6 +130,7 @@ namespace Microsoft.SharePoint
         public string ServerRelativeUrl { get; private set; }
         public string Url { get { return Farm.Authority + ServerRelativeUrl.TrimEnd('/'); } }
         public SPWeb ParentWeb { get; private set; }
+        public SPSite Site { get { return new SPSite(ServerRelativeUrl); } }
         public bool IsRootWeb { get { return ParentWeb == null; } }
         public SPWebCollection Webs { get; private set; }
         public SPListCollection Lists { get; private set; }

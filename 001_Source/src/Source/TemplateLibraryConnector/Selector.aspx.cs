@@ -31,6 +31,7 @@ namespace TemplateLibraryConnector
                     _documentLibrary = TemplateLibraryConnectorUtility.GetDocumentLibrary(_destination);
                     _defaultHubAddress = TemplateLibraryConnectorUtility.GetSiteUrlFromLibrary(Request.UrlReferrer.OriginalString,_documentLibrary.Title);
                     _settings = TemplateLibraryConnectorSettings.LoadFromList(_documentLibrary);
+                    _documentLibrary.ParentWeb.Site.Dispose();
                     PopulateTree();
                 }
             }
@@ -72,6 +73,7 @@ namespace TemplateLibraryConnector
                     };
                     webNode.ChildNodes.Add(localeWebNode);
                     AddTemplates(localeWebNode, folder, _destination);
+                    folder.DocumentLibrary.ParentWeb.Site.Dispose();
                 }
             }
             else

@@ -53,7 +53,7 @@ namespace TemplateLibraryConnector
             var relativeUrl = urlencodedUrl.Replace("/Forms/AllItems.aspx", "");
             string webRelativeUrl;
             SPSite mySite;
-            SPDocumentLibrary library;
+            SPDocumentLibrary library = null;
             if (relativeUrl.EndsWith("/"))
             {
                 relativeUrl = relativeUrl.TrimEnd('/');
@@ -73,12 +73,14 @@ namespace TemplateLibraryConnector
                     try
                     {
                         var list = web.GetList(relativeUrl);
-                        return list as SPDocumentLibrary;
+                        library = list as SPDocumentLibrary;
+                        return library;
                     }
-                    finally { if (web != null) web.Dispose(); }
+                    finally { if (web != null && library == null) web.Dispose(); }
                 }
             }
-            finally { if (mySite != null) { mySite.Dispose(); } }
+            // a returned library's web and site stay open: the caller disposes its ParentWeb.Site when done with it
+            finally { if (mySite != null && library == null) { mySite.Dispose(); } }
             return null;
         }
 
@@ -101,6 +103,7 @@ namespace TemplateLibraryConnector
         {
             if (string.IsNullOrEmpty(webId) || string.IsNullOrEmpty(templateListId)) { return null; }
             SPWeb web = null;
+            SPDocumentLibrary library = null;
             try
             {
                 web = OpenWebById(webId, templateHubUrl);
@@ -111,26 +114,28 @@ namespace TemplateLibraryConnector
                 var listsCurrentUser = web.Lists.Cast<SPList>().ToList();
                 var listCount = listsCurrentUser.Where(t => t.ID == siteId).Count();
                 if (listCount == 0) { return null; }
-                return (SPDocumentLibrary)web.Lists.GetList(siteId, false);
+                library = (SPDocumentLibrary)web.Lists.GetList(siteId, false);
+                return library;
             }
             catch (Exception)
             {
             }
-            finally { if (web != null) web.Dispose(); }
+            // a returned library's web and site stay open: the caller disposes its ParentWeb.Site when done with it
+            finally { if (web != null && library == null) web.Site.Dispose(); }
             return null;
         }
 
         internal static SPWeb OpenWebById(string webId, string templateHubUrl)
         {
-            using (var site = new SPSite(templateHubUrl))
-            {
-                var spWeb = site.OpenWeb(new Guid(webId));
-                return spWeb;
-            }
+            // the web's site stays open with it: the caller disposes web.Site
+            var site = new SPSite(templateHubUrl);
+            var spWeb = site.OpenWeb(new Guid(webId));
+            return spWeb;
         }
 
         internal static IEnumerable<SPFolder> GetTemplateLibraryRootFolders(TemplateLibraryConnectorSettings settings, string defaultHubAddress)
         {
+            if (settings.WebIds == null || settings.TemplateListIds == null) { return null; }
             var webIds = settings.WebIds.Split(',');
             var listIds = settings.TemplateListIds.Split(',');
 
