@@ -14,14 +14,14 @@ namespace TemplateLibraryConnector
         {
             var index = fullUrl.IndexOf("?");
             fullUrl = index >= 0 ? fullUrl.Substring(0, index) : fullUrl;
-            var urlencodedUrl = HttpUtility.UrlDecode(fullUrl);
+            var decodedUrl = HttpUtility.UrlDecode(fullUrl);
 
-            if (urlencodedUrl == null) { return null; }
-            // example urlencodedUrl: http://serverName:portNumber/00/WebPublishingTest/DraftsOrigin  / Forms/AllItems.aspx
+            if (decodedUrl == null) { return null; }
+            // example decodedUrl: http://serverName:portNumber/00/WebPublishingTest/DraftsOrigin  / Forms/AllItems.aspx
             //                     library =                            WebPublishingTest/DraftsOrigin
             //          resulting siteUrl = http://serverName:portNumber/00/
 
-            var siteUrl = urlencodedUrl.Replace("/Forms/AllItems.aspx", "");
+            var siteUrl = decodedUrl.Replace("/Forms/AllItems.aspx", "");
             siteUrl = siteUrl.Replace(library, "");
 
             if (!siteUrl.EndsWith("/")) { siteUrl += '/'; }
@@ -32,13 +32,13 @@ namespace TemplateLibraryConnector
         {
             var index = fullUrl.IndexOf("?");
             fullUrl = index >= 0 ? fullUrl.Substring(0, index) : fullUrl;
-            var urlencodedUrl = HttpUtility.UrlDecode(fullUrl);
+            var decodedUrl = HttpUtility.UrlDecode(fullUrl);
 
-            if (urlencodedUrl == null) { return null; }
-            // example urlencodedUrl: http://serverName:portNumber/00/WebPublishingTest/DraftsOrigin  / Forms/listedit.aspx
+            if (decodedUrl == null) { return null; }
+            // example decodedUrl: http://serverName:portNumber/00/WebPublishingTest/DraftsOrigin  / Forms/listedit.aspx
             //          resulting siteUrl = http://serverName:portNumber/00/
 
-            var siteUrl = urlencodedUrl.Replace("_layouts/listedit.aspx", "");
+            var siteUrl = decodedUrl.Replace("_layouts/listedit.aspx", "");
             if (!siteUrl.EndsWith("/")) { siteUrl += '/'; }
             return siteUrl;
         }
@@ -47,10 +47,10 @@ namespace TemplateLibraryConnector
         {
             var index = fullUrl.IndexOf("?");
             fullUrl = index >= 0 ? fullUrl.Substring(0, index) : fullUrl;
-            var urlencodedUrl = HttpUtility.UrlDecode(fullUrl);
+            var decodedUrl = HttpUtility.UrlDecode(fullUrl);
 
-            if (urlencodedUrl == null) { return null; }
-            var relativeUrl = urlencodedUrl.Replace("/Forms/AllItems.aspx", "");
+            if (decodedUrl == null) { return null; }
+            var relativeUrl = decodedUrl.Replace("/Forms/AllItems.aspx", "");
             string webRelativeUrl;
             SPSite mySite;
             SPDocumentLibrary library = null;
@@ -60,7 +60,7 @@ namespace TemplateLibraryConnector
             }
             var libName = relativeUrl.Substring(relativeUrl.LastIndexOf("/") + 1);
 
-            mySite = new SPSite(urlencodedUrl);
+            mySite = new SPSite(decodedUrl);
             try
             {
                 var webGuid = Guid.Empty;
