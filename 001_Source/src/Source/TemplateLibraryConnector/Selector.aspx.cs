@@ -48,13 +48,13 @@ namespace TemplateLibraryConnector
                 using (var rootSite = new SPSite(_settings.GetTemplateHubAddress(_defaultHubAddress)))
                 {
                     var templateSiteRootWeb = rootSite.RootWeb;
-                    var localeWebNode = new TreeNode(templateSiteRootWeb.Title, "", FolderGif)
+                    var webNode = new TreeNode(templateSiteRootWeb.Title, "", FolderGif)
                     {
                         Expanded = true,
                         SelectAction = TreeNodeSelectAction.None
                     };
-                    TreeSourceDocLib.Nodes.Add(localeWebNode);
-                    AddFolders(localeWebNode);
+                    TreeSourceDocLib.Nodes.Add(webNode);
+                    AddFolders(webNode);
                 }
             }
         }
@@ -66,24 +66,24 @@ namespace TemplateLibraryConnector
             {
                 foreach (var folder in rootFolders)
                 {
-                    var localeWebNode = new TreeNode(folder.DocumentLibrary.Title, "", FolderGif)
+                    var libraryNode = new TreeNode(folder.DocumentLibrary.Title, "", FolderGif)
                     {
                         Expanded = true,
                         SelectAction = TreeNodeSelectAction.None
                     };
-                    webNode.ChildNodes.Add(localeWebNode);
-                    AddTemplates(localeWebNode, folder, _destination);
+                    webNode.ChildNodes.Add(libraryNode);
+                    AddTemplates(libraryNode, folder, _destination);
                     folder.DocumentLibrary.ParentWeb.Site.Dispose();
                 }
             }
             else
             {
-                var localeWebNode = new TreeNode("No template libraries to list. Either none have been selected for this library, or you do not have access to those selected.")
+                var messageNode = new TreeNode("No template libraries to list. Either none have been selected for this library, or you do not have access to those selected.")
                 {
                     Expanded = true,
                     SelectAction = TreeNodeSelectAction.None
                 };
-                webNode.ChildNodes.Add(localeWebNode);
+                webNode.ChildNodes.Add(messageNode);
             }
         }
 

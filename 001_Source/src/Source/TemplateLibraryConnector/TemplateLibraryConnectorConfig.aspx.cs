@@ -65,11 +65,11 @@ namespace TemplateLibraryConnector
             if (Request.UrlReferrer != null) { Uri.TryCreate(Request.UrlReferrer.AbsoluteUri, UriKind.Absolute, out libSettingsUri); }
 
             var enableTemplateLibraryConnector = RadEnableTLCYes.Checked;
-            var title = TextSourceDescField.Text;
+            var descriptionFieldName = TextSourceDescField.Text;
 
             _settings = new TemplateLibraryConnectorSettings
             {
-                DescriptionFieldName = title,
+                DescriptionFieldName = descriptionFieldName,
                 Enabled = enableTemplateLibraryConnector
             };
             if (TreeSourceDocLib.CheckedNodes.Count > 0)
@@ -135,15 +135,15 @@ namespace TemplateLibraryConnector
             {
                 var templateSiteRootWeb = rootSite.RootWeb;
 
-                var localeWebNode = new TreeNode(templateSiteRootWeb.Title, "", "/_layouts/images/folder.gif")
+                var webNode = new TreeNode(templateSiteRootWeb.Title, "", "/_layouts/images/folder.gif")
                 {
                     Expanded = true,
                     SelectAction = TreeNodeSelectAction.None,
                     ShowCheckBox = false
                 };
-                treeView.Nodes.Add(localeWebNode);
+                treeView.Nodes.Add(webNode);
 
-                TemplateLibraryConnectorUtility.AddRelevantDocumentLibraries(templateSiteRootWeb, localeWebNode, nodes);
+                TemplateLibraryConnectorUtility.AddRelevantDocumentLibraries(templateSiteRootWeb, webNode, nodes);
             }
         }
 

@@ -109,12 +109,12 @@ namespace TemplateLibraryConnector
                 web = OpenWebById(webId, templateHubUrl);
                 if (web == null) { return null; }
 
-                var siteId = new Guid(templateListId);
+                var listId = new Guid(templateListId);
                 web.Lists.ListsForCurrentUser = true;
                 var listsCurrentUser = web.Lists.Cast<SPList>().ToList();
-                var listCount = listsCurrentUser.Where(t => t.ID == siteId).Count();
+                var listCount = listsCurrentUser.Where(t => t.ID == listId).Count();
                 if (listCount == 0) { return null; }
-                library = (SPDocumentLibrary)web.Lists.GetList(siteId, false);
+                library = (SPDocumentLibrary)web.Lists.GetList(listId, false);
                 return library;
             }
             catch (Exception)
