@@ -47,8 +47,7 @@ namespace TemplateLibraryConnector
             {
                 return null;
             }
-            var settings = TinyXmlSerializer.Deserialize<TemplateLibraryConnectorSettings>(list.RootFolder.Properties[PROPERTY_KEY] as string);
-            return settings;
+            return TinyXmlSerializer.Deserialize<TemplateLibraryConnectorSettings>(list.RootFolder.Properties[PROPERTY_KEY] as string);
         }
 
         public static void SaveToList(SPList list, TemplateLibraryConnectorSettings settings)

@@ -104,8 +104,7 @@ namespace TemplateLibraryConnector
                 AddTemplates(node, subFolder, targetFolderUrl);
             }
 
-            var files = folder.Files.Cast<SPFile>().ToList();
-            var filesSortedList = files.Where(spFile => spFile.CanOpenFile(true)).ToList();
+            var filesSortedList = folder.Files.Cast<SPFile>().Where(spFile => spFile.CanOpenFile(true)).ToList();
             filesSortedList.Sort((f1, f2) => f1.Name.CompareTo(f2.Name));
 
             foreach (var spFile in filesSortedList)

@@ -30,7 +30,6 @@ namespace TemplateLibraryConnector
 
             if (queryUri != null)
             {
-                var destination = queryUri.AbsoluteUri.ToLower().Replace("Forms/AllItems.aspx".ToLower(), "");
                 currentSiteUrl = TemplateLibraryConnectorUtility.GetSiteUrlFromListEdit(Request.UrlReferrer.OriginalString);
             }
 

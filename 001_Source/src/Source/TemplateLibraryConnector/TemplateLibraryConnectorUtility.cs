@@ -129,8 +129,7 @@ namespace TemplateLibraryConnector
         {
             // the web's site stays open with it: the caller disposes web.Site
             var site = new SPSite(templateHubUrl);
-            var spWeb = site.OpenWeb(new Guid(webId));
-            return spWeb;
+            return site.OpenWeb(new Guid(webId));
         }
 
         internal static IEnumerable<SPFolder> GetTemplateLibraryRootFolders(TemplateLibraryConnectorSettings settings, string defaultHubAddress)
