@@ -41,23 +41,23 @@ namespace Lorrarex.SharePoint.SmartDocuments
                 if (item == null)
                     continue;
 
-                var colName = item.GetValueOrDefault("Title", item.File.Name);
+                var displayName = item.GetValueOrDefault("Title", item.File.Name);
 
                 var icon = !(item.File.IconUrl.StartsWith("ic"))
                                    ? item.File.IconUrl
                                    : "lg_" + item.File.IconUrl;
 
                 var description = item.GetValueOrDefault(_settings.DescriptionFieldName, "");
-                const string clientIconName = "";
+                const string navigateUrl = "";
                 var callBack =
                         "javascript:createNewDocumentWithProgID('" + HttpUtility.JavaScriptStringEncode(item.ParentList.ParentWeb.Url + "/" + item.File.Url) + "', '" + HttpUtility.JavaScriptStringEncode(targetFolderUrl) + "', 'SharePoint.OpenDocuments', false)";
-                menu.AddMenuItem(GetMenuItemUniqueId(), colName, icon, description, clientIconName, callBack);
+                menu.AddMenuItem(GetMenuItemUniqueId(), displayName, icon, description, navigateUrl, callBack);
             }
         }
 
         private string GetMenuItemUniqueId()
         {
-            return "GSDMid" + (_uniqueCounter = _uniqueCounter + 1);
+            return "GSDMid" + ++_uniqueCounter;
         }
 
         private SPDocumentLibrary GetTemplateDocumentLibrary()
@@ -91,10 +91,7 @@ namespace Lorrarex.SharePoint.SmartDocuments
 
         private static SPWeb OpenContextSiteWebById(string webId)
         {
-            SPSite site = SPContext.Current.Site;
-            SPWeb web = null;
-            web = site.OpenWeb(new Guid(webId));
-            return web;
+            return SPContext.Current.Site.OpenWeb(new Guid(webId));
         }
 
         public void SetupTemplateLibraryConnections()

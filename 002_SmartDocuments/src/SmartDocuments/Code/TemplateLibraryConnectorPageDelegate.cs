@@ -43,8 +43,8 @@ namespace Lorrarex.SharePoint.SmartDocuments
 
 			ListViewBugFixes.FixSplitMenuJavaScriptBug(wp);
 
-			var ctor = new ListViewTemplateConnector(wp as ListViewWebPart);
-			ctor.SetupTemplateLibraryConnections();
+			var connector = new ListViewTemplateConnector(wp as ListViewWebPart);
+			connector.SetupTemplateLibraryConnections();
 		}
 
 		private void ProcessWebParts()
